@@ -1,0 +1,113 @@
+using System;
+using System.IO;
+
+namespace Carbon.Core.Pipeline
+{
+    /// <summary>
+    /// File operations that do nothing and always report success, for runs where nothing should
+    /// touch the disk.
+    /// </summary>
+    public class NullFileOps : IFileOps
+    {
+        public OperationResult Connect()
+        {
+            return OperationResult.SimpleSuccess;
+        }
+
+        public OperationResult WriteFile(string content, Path<HostPathSystem> fileFullPath)
+        {
+            return OperationResult.SimpleSuccess;
+        }
+
+        public OperationResult MoveFile(Path<HostPathSystem> originFullPath, Path<HostPathSystem> destinationFullPath)
+        {
+            return OperationResult.SimpleSuccess;
+        }
+
+        public OperationResult DeleteFile(Path<HostPathSystem> fileFullPath)
+        {
+            return OperationResult.SimpleSuccess;
+        }
+
+        public OperationResult OpenFileForEdit(Path<HostPathSystem> fileFullPath)
+        {
+            return OperationResult.SimpleSuccess;
+        }
+    }
+    /// <summary>
+    /// File operations on local disk. Every failure is caught and returned as an UnspecifiedError
+    /// result rather than thrown.
+    /// </summary>
+    public class LocalFileOps : IFileOps
+    {
+        public OperationResult Connect()
+        {
+            //This never "connects" and so is always valid
+            return OperationResult.SimpleSuccess;
+        }
+
+        public OperationResult DeleteFile(Path<HostPathSystem> fileFullPath)
+        {
+            try
+            {
+                // Clears read-only and other attributes first, since File.Delete fails on a
+                // read-only file. A missing file fails here, so deleting a nonexistent file
+                // reports an error.
+                File.SetAttributes(fileFullPath.Value, FileAttributes.Normal);
+                File.Delete(fileFullPath.Value);
+                return OperationResult.SimpleSuccess;
+            }
+            catch (Exception e)
+            {
+                return OperationResult.FromException(OperationResultCode.UnspecifiedError, e);
+            }
+        }
+
+        public OperationResult MoveFile(Path<HostPathSystem> originFullPath, Path<HostPathSystem> destinationFullPath)
+        {
+            try
+            {
+                // Only the origin's attributes are reset; File.Move still fails if the destination
+                // already exists.
+                File.SetAttributes(originFullPath.Value, FileAttributes.Normal);
+                File.Move(originFullPath.Value, destinationFullPath.Value);
+                return OperationResult.SimpleSuccess;
+            }
+            catch (Exception e)
+            {
+                return OperationResult.FromException(OperationResultCode.UnspecifiedError, e);
+            }
+        }
+
+        public OperationResult OpenFileForEdit(Path<HostPathSystem> fileFullPath)
+        {
+            try
+            {
+                // Opening for edit on local disk means only making the file writable; nothing is
+                // opened or locked.
+                File.SetAttributes(fileFullPath.Value, FileAttributes.Normal);
+                return OperationResult.SimpleSuccess;
+            }
+            catch (Exception e)
+            {
+                return OperationResult.FromException(OperationResultCode.UnspecifiedError, e);
+            }
+        }
+
+        public OperationResult WriteFile(string content, Path<HostPathSystem> fileFullPath)
+        {
+            try
+            {
+                // The file must already exist, because setting attributes on a missing path
+                // throws, so this never creates a new file.
+                File.SetAttributes(fileFullPath.Value, FileAttributes.Normal);
+                File.WriteAllText(fileFullPath.Value, content);
+                return OperationResult.SimpleSuccess;
+            }
+            catch (Exception e)
+            {
+                return OperationResult.FromException(OperationResultCode.UnspecifiedError, e);
+            }
+        }
+    }
+}
