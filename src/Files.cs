@@ -33,6 +33,24 @@ namespace Carbon.Core.Pipeline
         {
             return OperationResult.SimpleSuccess;
         }
+
+        public OperationResult CopyFile(Path<HostPathSystem> originFullPath, Path<HostPathSystem> destinationFullPath)
+        {
+            return OperationResult.SimpleSuccess;
+        }
+
+        /// <summary>
+        /// Lookups read the disk as it is; only changes are skipped.
+        /// </summary>
+        public Path<HostPathSystem> ResolveFileOrDirectory(Path<HostPathSystem> fullPath)
+        {
+            return File.Exists(fullPath.Value) || Directory.Exists(fullPath.Value) ? fullPath : null;
+        }
+
+        public bool CheckIsDirectory(Path<HostPathSystem> fullPath)
+        {
+            return Directory.Exists(fullPath.Value);
+        }
     }
     /// <summary>
     /// File operations on local disk. Every failure is caught and returned as an UnspecifiedError
@@ -92,6 +110,30 @@ namespace Carbon.Core.Pipeline
             {
                 return OperationResult.FromException(OperationResultCode.UnspecifiedError, e);
             }
+        }
+
+        public OperationResult CopyFile(Path<HostPathSystem> originFullPath, Path<HostPathSystem> destinationFullPath)
+        {
+            try
+            {
+                // Fails if the destination already exists, as MoveFile does.
+                File.Copy(originFullPath.Value, destinationFullPath.Value);
+                return OperationResult.SimpleSuccess;
+            }
+            catch (Exception e)
+            {
+                return OperationResult.FromException(OperationResultCode.UnspecifiedError, e);
+            }
+        }
+
+        public Path<HostPathSystem> ResolveFileOrDirectory(Path<HostPathSystem> fullPath)
+        {
+            return File.Exists(fullPath.Value) || Directory.Exists(fullPath.Value) ? fullPath : null;
+        }
+
+        public bool CheckIsDirectory(Path<HostPathSystem> fullPath)
+        {
+            return Directory.Exists(fullPath.Value);
         }
 
         public OperationResult WriteFile(string content, Path<HostPathSystem> fileFullPath)

@@ -15,5 +15,8 @@ namespace Carbon.Core.Pipeline
         OperationResult MoveFile            ( AbsolutePath originFullPath, AbsolutePath destinationFullPath );    // Move file
         OperationResult DeleteFile          ( AbsolutePath fileFullPath     );                                    // Delete existing file
         OperationResult OpenFileForEdit     ( AbsolutePath fileFullPath     );                                    // Checkout file
+        OperationResult CopyFile            ( AbsolutePath originFullPath, AbsolutePath destinationFullPath );    // Copy file
+        AbsolutePath    ResolveFileOrDirectory ( AbsolutePath fullPath      );                                    // The path if a file or directory is there, else null
+        bool            CheckIsDirectory    ( AbsolutePath fullPath         );                                    // Whether a directory is there
     }
 }

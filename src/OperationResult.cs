@@ -237,7 +237,7 @@ namespace Carbon.Core.Pipeline
 				{
 					SubprocessOutput outputObject = new SubprocessOutput(
 						$"{mOutput.Last().Name} (Error Output)",
-						mCurrentErrors,
+						new List<string>(),
 						mOutput.Last().GetFullOutput);
 
 					mOutput.Add(outputObject);
@@ -275,6 +275,13 @@ namespace Carbon.Core.Pipeline
         public string Name { get; private set; }
         public IEnumerable<String> ErrorMessages { get; private set; }
 
+        public SubprocessOutput(string name, IEnumerable<String> errorMessages, Func<TextReader> fullOutputFactory)
+        {
+            this.Name = name;
+            this.ErrorMessages = errorMessages;
+            mFullOutputFactory = fullOutputFactory;
+        }
+
 		/// <summary>
 		/// A subprocess with no output factory returns an empty reader rather than null.
 		/// </summary>
@@ -296,15 +303,25 @@ namespace Carbon.Core.Pipeline
     public class OperationResult
 	{
 		/// <summary>
-		/// Shared instance; its code is the enum default, which the successful returns in this code
-		/// rely on meaning success.
+		/// Shared instance; a new result's code is Success, which the successful returns in this
+		/// code rely on.
 		/// </summary>
 		public static readonly OperationResult SimpleSuccess = new OperationResult();
 
-		public OperationResultCode Code { get; internal set; }
+		public OperationResultCode Code { get; internal set; } = OperationResultCode.Success;
 		public bool Success { get { return Code == OperationResultCode.Success; } }
 		public string ErrorMessage { get; internal set; }
 		public IEnumerable<SubprocessOutput> Output { get; internal set; }
+
+		public OperationResult()
+		{
+		}
+
+		public OperationResult(OperationResultCode code, string errorMessage)
+		{
+			this.Code = code;
+			this.ErrorMessage = errorMessage;
+		}
 
 		/// <summary>
 		/// Lets a result be tested directly in conditions, such as "if (result)".
@@ -317,6 +334,7 @@ namespace Carbon.Core.Pipeline
 		public static OperationResult FromException(OperationResultCode code, Exception e)
 		{
             var builder = new OperationResultBuilder();
+            builder.BeginSubprocess();
             string outputMessage = e.StackTrace;
             builder.AddOutputFactory(() => new StringReader(outputMessage));
             builder.ErrorFail(code, e.Message);
@@ -343,6 +361,7 @@ namespace Carbon.Core.Pipeline
             else
             {
                 var builder = new OperationResultBuilder();
+                builder.BeginSubprocess();
                 builder.AddOutputFactory(() => new StringReader(string.Concat(vcResult.Output)));
                 builder.ErrorFail(result, string.Concat(vcResult.Errors));
                 return builder.GetResult();

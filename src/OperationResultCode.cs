@@ -10,5 +10,6 @@ namespace Carbon.Core.Pipeline
         UnspecifiedError = 2,
         ArgumentError = 3,
         InternalError = 4,
+        VCFailure = 5,
     }
 }

@@ -25,11 +25,18 @@ namespace Carbon.Core.Pipeline
 	{
 		private const String kMetaExtension = ".meta";
 
-		private static readonly Path<VfsPathSystem> kResourcesFolder;
+		private static readonly Path<VfsPathSystem> kResourcesFolder = new Path<VfsPathSystem>("Resources/");
 
 		private Path<HostPathSystem> mProjectRoot;
 		private Path<HostPathSystem> mAssetsRoot;
 		private IFileOps mFileOps;
+
+		public UnityProject(IFileOps fileOps, Path<HostPathSystem> projectRoot, Path<HostPathSystem> assetsRoot)
+		{
+			mFileOps = fileOps;
+			mProjectRoot = projectRoot;
+			mAssetsRoot = assetsRoot;
+		}
 
 		public Path<HostPathSystem> ProjectRoot
 		{
@@ -107,7 +114,7 @@ namespace Carbon.Core.Pipeline
 
 		/// <summary>
 		/// Maps a Resources path to the source directory, throwing when the path is outside the
-		/// resources folder.
+		/// resources folder or, when an extension is given, does not end with it.
 		/// </summary>
 		public static Path<VfsPathSystem> GetAssetPathFromResourcePath(Path<VfsPathSystem> resourcePath, string extension)
 		{
@@ -117,7 +124,7 @@ namespace Carbon.Core.Pipeline
 			}
 
 			String extensionWithDot = extension == null ? null : '.' + extension;
-			if (extensionWithDot == null && !resourcePath.EndsWith(extension))
+			if (extensionWithDot != null && !resourcePath.EndsWith(extensionWithDot))
 			{
 				throw new UnityProjectAssetConsistencyException($"Unable to retrieve resource with the extension '{extension}'");
 			}

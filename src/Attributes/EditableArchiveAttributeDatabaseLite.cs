@@ -125,7 +125,7 @@ namespace Carbon.Core.Pipeline.Attributes
 
             if (needEndBatch)
             {
-                builder.Step(EndBatchOperation);
+                builder.Step(EndBatchOperation, ignoreFailure: true);
             }
 
             return builder.GetResult();
@@ -166,7 +166,7 @@ namespace Carbon.Core.Pipeline.Attributes
 
             if (needEndBatch)
             {
-                builder.Step(EndBatchOperation);
+                builder.Step(EndBatchOperation, ignoreFailure: true);
             }
 
             return builder.GetResult();
@@ -197,7 +197,7 @@ namespace Carbon.Core.Pipeline.Attributes
 
             if (needEndBatch)
             {
-                builder.Step(EndBatchOperation);
+                builder.Step(EndBatchOperation, ignoreFailure: true);
             }
 
             return builder.GetResult();

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Carbon.Attributes;
-using Carbon.Core.Collections;
 
 namespace Carbon.Core.Pipeline.Attributes {
 
