@@ -136,6 +136,7 @@ namespace Carbon.Core.Pipeline
                         Step(() => result, ignoreFailure: true);
                     }
 
+                    this.EndSubprocess();
                     mCurrentSubprocessName = currentSubprocessName;
                     mCurrentErrors = currentErrors;
                     mCurrentOutputFactory = currentOutputFactory;
@@ -253,15 +254,21 @@ namespace Carbon.Core.Pipeline
 			mOutput = null;
 
 			// Ensure all errors are added to the results
+			string failureMessage = mResult.ErrorMessage;
 			mResult.ErrorMessage = "";
-			// ErrorMessage becomes the errors of every subprocess joined with no separator,
-			// replacing any earlier message.
+			// ErrorMessage becomes the errors of every subprocess joined with no separator. A
+			// failure whose subprocesses hold no error keeps the message its failing step gave.
 			foreach (SubprocessOutput output in mResult.Output)
 			{
 				foreach(string error in output.ErrorMessages)
 				{
 					mResult.ErrorMessage += error;
 				}
+			}
+
+			if (mResult.Code != OperationResultCode.Success && mResult.ErrorMessage.Length == 0)
+			{
+				mResult.ErrorMessage = failureMessage ?? "";
 			}
 			
 			return mResult;

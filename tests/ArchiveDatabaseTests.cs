@@ -85,8 +85,12 @@ namespace Carbon.Tests
             var database = Open();
             var ghost = new Unit { _ID = Suid.NewSuid(), Name = "Ghost", Directory = AttributePathUtility.GetTypeRoot(typeof(Unit)) };
 
-            Assert.Equal(OperationResultCode.InternalError, database.CloneObject(ghost, "Copy", out Unit copy).Code);
-            Assert.Equal(OperationResultCode.InternalError, database.DeleteObject(ghost).Code);
+            OperationResult clone = database.CloneObject(ghost, "Copy", out Unit copy);
+            Assert.Equal(OperationResultCode.InternalError, clone.Code);
+            Assert.Equal("Archive entry not found.", clone.ErrorMessage);
+            OperationResult delete = database.DeleteObject(ghost);
+            Assert.Equal(OperationResultCode.InternalError, delete.Code);
+            Assert.Equal("Archive entry not found.", delete.ErrorMessage);
 
             // The failed calls leave no batch open: a single edit still reaches the archive at once.
             database.CreateObject("Tank", out Unit tank);

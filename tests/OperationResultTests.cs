@@ -76,5 +76,23 @@ namespace Carbon.Tests
             Assert.Equal("e1e2", failure.ErrorMessage);
             Assert.Equal("o1o2", failure.Output.First().GetFullOutput().ReadToEnd());
         }
+
+        [Fact]
+        public void MergingAFailedResultKeepsItsMessageAndOutputs()
+        {
+            OperationResult failure = OperationResult.FromVersionControlResult(
+                new VersionControlResult { Success = false, Errors = new[] { "locked ", "by other" }, Output = new[] { "o1" } });
+            var builder = new OperationResultBuilder();
+            builder.MergeResult(failure);
+
+            OperationResult result = builder.GetResult();
+
+            Assert.Equal(OperationResultCode.VCFailure, result.Code);
+            Assert.Equal("locked by other", result.ErrorMessage);
+            string name = failure.Output.First().Name;
+            Assert.Equal(new[] { name, name + " (Error Output)" }, result.Output.Take(2).Select(o => o.Name));
+            Assert.Equal(new[] { "locked by other" }, result.Output.First().ErrorMessages);
+            Assert.Equal("o1", result.Output.First().GetFullOutput().ReadToEnd());
+        }
     }
 }

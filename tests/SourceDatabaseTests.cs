@@ -71,7 +71,9 @@ namespace Carbon.Tests
             database.CreateObject("Tank", out Unit tank);
             File.Delete(System.IO.Path.Combine(mFolder, "Unit", "Tank.txt"));
 
-            Assert.Equal(OperationResultCode.UnspecifiedError, database.DeleteObject(tank).Code);
+            OperationResult result = database.DeleteObject(tank);
+            Assert.Equal(OperationResultCode.UnspecifiedError, result.Code);
+            Assert.Contains("Tank.txt", result.ErrorMessage);
             Assert.Same(tank, database.GetObject(tank._ID));
         }
 
