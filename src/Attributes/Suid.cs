@@ -5,7 +5,7 @@ namespace Carbon.Attributes
     /// <summary>
     /// The unique ID of an object. Empty is no ID; a new ID is never Empty.
     /// </summary>
-    public struct Suid : IEquatable<Suid>, IComparable<Suid>
+    public struct Suid : IEquatable<Suid>
     {
         public static readonly Suid Empty = new Suid();
 
@@ -34,11 +34,6 @@ namespace Carbon.Attributes
         public override int GetHashCode()
         {
             return this.Value.GetHashCode();
-        }
-
-        public int CompareTo(Suid other)
-        {
-            return this.Value.CompareTo(other.Value);
         }
 
         public override string ToString()
