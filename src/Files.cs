@@ -140,9 +140,11 @@ namespace Carbon.Core.Pipeline
         {
             try
             {
-                // The file must already exist, because setting attributes on a missing path
-                // throws, so this never creates a new file.
-                File.SetAttributes(fileFullPath.Value, FileAttributes.Normal);
+                // An existing file is made writable first; a missing file is created.
+                if (File.Exists(fileFullPath.Value))
+                {
+                    File.SetAttributes(fileFullPath.Value, FileAttributes.Normal);
+                }
                 File.WriteAllText(fileFullPath.Value, content);
                 return OperationResult.SimpleSuccess;
             }

@@ -44,8 +44,7 @@ namespace Carbon.Core.Pipeline
 
             // At this point, we have an extended prefix so we must have an absolute path
             int currIdx = 0;
-            // Only the UNC extended prefix marks the path as absolute here; the plain extended
-            // prefix only advances the read index.
+            // Either extended prefix marks the path as absolute and advances the read index past it.
             if (path.StartsWith(PathStyleUtility.UNC_EXTENDED_PREFIX))
             {
                 isUNCPath = true;
@@ -54,14 +53,15 @@ namespace Carbon.Core.Pipeline
             }
             else if (path.StartsWith(PathStyleUtility.EXTENDED_PREFIX))
             {
+                isAbsolutePath = true;
                 currIdx += PathStyleUtility.EXTENDED_PREFIX.Length;
             }
 
             const string kRootUNPrefixDrive = "UN";
 			string uncPrefix = string.Empty;
-			// Paths starting with "UN" have their first segment split off and re-inserted after
+			// UNC paths starting with "UN" have their first segment split off and re-inserted after
 			// case normalization, so it is never lowered or uppered.
-			if (path.StartsWith(kRootUNPrefixDrive))
+			if (isUNCPath && path.StartsWith(kRootUNPrefixDrive))
 			{
 				// If we were root unc, then our username is just the drive
 				int nextSlash = path.IndexOf(Host.DIRECTORY_SEPARATOR);
@@ -89,6 +89,10 @@ namespace Carbon.Core.Pipeline
             // The root becomes the Win32 prefix followed by any split-off "UN" segment.
             rootPath += uncPrefix;
 
+            // The root segment starts at these indices in path and in rootPath.
+            int rootIdx = currIdx;
+            int driveIdx = rootPath.Length;
+
             // Note: this returns an empty string if not absolute
             if (isAbsolutePath)
             {
@@ -112,17 +116,17 @@ namespace Carbon.Core.Pipeline
 			{
 				// UNCs will have an extented prefixes resolved to be absolute as well. All of these will have the drive be
 				// upper case.
-				int nextSlash = path.IndexOf(sDirectorySeparatorStr);
+				int nextSlash = path.IndexOf(sDirectorySeparatorStr, rootIdx);
 				if (nextSlash != -1)
 				{
-					char upper = char.ToUpper(rootPath[currIdx]);
-					rootPath = rootPath.Substring(0, currIdx - 2) + upper + rootPath.Substring(currIdx + 1);
+					char upper = char.ToUpper(rootPath[driveIdx]);
+					rootPath = rootPath.Substring(0, driveIdx) + upper + rootPath.Substring(driveIdx + 1);
 				}
 			}
 			
-			// RemoveEmptyEntries drops the empty tokens from doubled or trailing separators, so
-			// "a//b/" splits to ["a", "b"].
-			var tokens = new List<string>(path.Split(new string[] { sDirectorySeparatorStr }, StringSplitOptions.RemoveEmptyEntries));
+			// The split starts at the root segment, past any prefix. RemoveEmptyEntries drops the
+			// empty tokens from doubled or trailing separators, so "a//b/" splits to ["a", "b"].
+			var tokens = new List<string>(path.Substring(rootIdx).Split(new string[] { sDirectorySeparatorStr }, StringSplitOptions.RemoveEmptyEntries));
 			for (int i = 0; i < tokens.Count; ++i)
 			{
 				if (tokens[i] == ".")
@@ -199,8 +203,8 @@ namespace Carbon.Core.Pipeline
 		}
 
 		/// <summary>
-		/// This is a plain prefix test after canonicalizing both paths, so "C:\ab" counts as
-		/// beneath "C:\a".
+		/// A prefix test after canonicalizing both paths that ends at a separator, so "C:\ab" is
+		/// not beneath "C:\a".
 		/// </summary>
 		public static bool IsPathBeneathRoot(string path, string rootPath)
 		{
@@ -209,7 +213,8 @@ namespace Carbon.Core.Pipeline
 			bool isCaseSensitive = (PathStyleUtility.GetFileSystemSensitivity(path) == CaseSensitivity.Sensitive);
 			StringComparison comparison = isCaseSensitive ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase;
 
-			return path.StartsWith(rootPath, comparison);
+			return path.StartsWith(rootPath, comparison) && (path.Length == rootPath.Length
+				|| rootPath.EndsWith(sDirectorySeparatorStr) || path[rootPath.Length] == Host.DIRECTORY_SEPARATOR);
 		}
 
 		/// <summary>
@@ -235,7 +240,8 @@ namespace Carbon.Core.Pipeline
 			bool isCaseSensitive = (PathStyleUtility.GetFileSystemSensitivity(path) == CaseSensitivity.Sensitive);
 			StringComparison comparison = isCaseSensitive ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase;
 
-			if (path.StartsWith(rootPath, comparison))
+			if (path.StartsWith(rootPath, comparison) && (path.Length == rootPath.Length
+				|| rootPath.EndsWith(sDirectorySeparatorStr) || path[rootPath.Length] == Host.DIRECTORY_SEPARATOR))
 			{
 				return path.Substring(rootPath.Length);
 			}

@@ -68,7 +68,7 @@ namespace Carbon.Core.Pipeline
                 }
                 catch (Exception e)
                 {
-                    return OperationResult.FromException(OperationResultCode.GenericFailure, e);
+                    return OperationResult.FromException(OperationResultCode.UnspecifiedError, e);
                 }
                 return OperationResult.SimpleSuccess;
             });
@@ -77,21 +77,21 @@ namespace Carbon.Core.Pipeline
 
         /// <summary>
         /// Unlike delete and write, a move performs no Perforce checkout. Any existing target is
-        /// deleted first, outside the try block.
+        /// deleted first; a failure of either is returned as a failed result.
         /// </summary>
         public OperationResult MoveFile(Path<HostPathSystem> originFullPath, Path<HostPathSystem> targetFullPath)
         {
-            if (File.Exists(targetFullPath.ToAbsolute()))
-            {
-                File.Delete(targetFullPath.ToAbsolute());             
-            }
             try
             {
+                if (File.Exists(targetFullPath.ToAbsolute()))
+                {
+                    File.Delete(targetFullPath.ToAbsolute());             
+                }
                 File.Move(originFullPath.ToAbsolute(), targetFullPath.ToAbsolute());
             }
             catch (Exception e)
             {
-                return OperationResult.FromException(OperationResultCode.GenericFailure, e);
+                return OperationResult.FromException(OperationResultCode.UnspecifiedError, e);
             }
 
             return OperationResult.SimpleSuccess;
@@ -111,14 +111,14 @@ namespace Carbon.Core.Pipeline
             this.KeepAliveConnection();
 
             // Update state to prevent redundant checkouts, it will only add files to the opened if we are in their current state
-            if (mFilesOpenForEdit.Add(fileFullPath))
+            if (!mFilesOpenForEdit.Contains(fileFullPath))
             {
                 var context = new UnityProjectMetaContext(mProjectConfig);
                 if (!context.TryLoadCache())
                 {
                     return new OperationResult()
                     {
-                        Code = OperationResultCode.GenericFailure,
+                        Code = OperationResultCode.UnspecifiedError,
                         ErrorMessage = "Unable to load the Unity asset cache. Check if the Unity editor is running. Most operations must be performed without the Unity editor running."
                     };
                 }
@@ -208,6 +208,9 @@ namespace Carbon.Core.Pipeline
                         mVersionService.AddSync(fileFullPath);
                     }
                 }
+
+                // Marked as opened only once every step succeeded, so a failed call is tried again.
+                mFilesOpenForEdit.Add(fileFullPath);
             }
 
             return OperationResult.SimpleSuccess;
@@ -233,7 +236,7 @@ namespace Carbon.Core.Pipeline
                 }
                 catch (Exception e)
                 {
-                    return OperationResult.FromException(OperationResultCode.GenericFailure, e);
+                    return OperationResult.FromException(OperationResultCode.UnspecifiedError, e);
                 }
 
                 return OperationResult.SimpleSuccess;

@@ -16,7 +16,7 @@ namespace Carbon.Tests
         }
 
         [Fact]
-        public void WriteFileWritesOnlyExistingFiles()
+        public void WriteFileWritesReadOnlyAndNewFiles()
         {
             File.WriteAllText(PathOf("a.txt"), "old");
             File.SetAttributes(PathOf("a.txt"), FileAttributes.ReadOnly);
@@ -24,9 +24,9 @@ namespace Carbon.Tests
             Assert.True(mFileOps.WriteFile("new", PathOf("a.txt")));
             Assert.Equal("new", File.ReadAllText(PathOf("a.txt")));
 
-            OperationResult missing = mFileOps.WriteFile("new", PathOf("missing.txt"));
-            Assert.Equal(OperationResultCode.UnspecifiedError, missing.Code);
-            Assert.False(File.Exists(PathOf("missing.txt")));
+            Assert.True(mFileOps.WriteFile("new", PathOf("missing.txt")));
+            Assert.Equal("new", File.ReadAllText(PathOf("missing.txt")));
+            Assert.Equal(OperationResultCode.UnspecifiedError, mFileOps.WriteFile("new", PathOf("none/b.txt")).Code);
         }
 
         [Fact]

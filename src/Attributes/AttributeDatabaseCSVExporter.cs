@@ -16,10 +16,19 @@ namespace Carbon.Core.Pipeline.Attributes
 
         private Dictionary <Type, AttributeCSVExporterBase> mExporters;
 
+        /// <summary>
+        /// Holds the same exporters, for the exporters to look each other up through.
+        /// </summary>
+        private AttributeCSVExporterService mService = new AttributeCSVExporterService();
+
         internal AttributeDatabaseCSVExporter(IEditableAttributeDatabase db, Dictionary<Type, AttributeCSVExporterBase> exporters)
         {
             AttributeDB = db;
             mExporters = exporters;
+            foreach (AttributeCSVExporterBase exporter in exporters.Values)
+            {
+                mService.AddExporter((dynamic)exporter);
+            }
         }
 
         /// <summary>
@@ -54,7 +63,7 @@ namespace Carbon.Core.Pipeline.Attributes
             AttributeCSVExporterBase<T> exporter = GetExporterForType<T>();
             if (exporter != null)
             {
-                entry = exporter.GetCSVEntry(this, obj);
+                entry = exporter.GetCSVEntry(mService, obj);
                 return entry != null;
             }
 

@@ -76,7 +76,8 @@ namespace Carbon.Core.Pipeline.Attributes
 
 		/// <summary>
 		/// Exports the object at the directory itself, then indexed objects "dir#0", "dir#1" and so
-		/// on until an index is missing. Nothing is exported if the base object is absent.
+		/// on until an index is missing. Nothing is exported if the base object is absent or gives
+		/// no entry.
 		/// </summary>
 		public void ExportObjects<T>(
 			IEditableAttributeDatabase db,
@@ -119,12 +120,13 @@ namespace Carbon.Core.Pipeline.Attributes
 			}
 				
 			Type objType = obj.GetType();
-			// The lookup uses the runtime type, so a derived object needs its own exporter. A
-			// missing exporter throws rather than being skipped.
+			// The lookup uses the runtime type, so a derived object needs its own exporter, which
+			// is called with the object as that type even when T is a base type. A missing exporter
+			// throws rather than being skipped; an exporter that gives no entry adds none.
 			if (mExporters.TryGetValue(objType, out AttributeCSVExporterBase exporter))
 			{
-				entry = ((AttributeCSVExporterBase<T>)exporter).GetCSVEntry(this, obj);
-				return true;
+				entry = ((dynamic)exporter).GetCSVEntry(this, (dynamic)obj);
+				return entry != null;
 			}
 			else
 			{

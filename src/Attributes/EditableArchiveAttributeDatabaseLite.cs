@@ -54,6 +54,9 @@ namespace Carbon.Core.Pipeline.Attributes
             }
             catch (Exception ex)
             {
+                // A stream whose archive could not be read is closed, so no batch holds the file.
+                mCurrentArchiveStream?.Dispose();
+                mCurrentArchiveStream = null;
                 return OperationResult.FromException(OperationResultCode.InternalError, ex);
             }
         }
@@ -63,9 +66,15 @@ namespace Carbon.Core.Pipeline.Attributes
             try
             {
                 // The archive is disposed before its stream because disposing it writes the
-                // central directory into that stream.
-                mCurrentArchive?.Dispose();
-                mCurrentArchiveStream?.Dispose();
+                // central directory into that stream; the stream is closed even when that fails.
+                try
+                {
+                    mCurrentArchive?.Dispose();
+                }
+                finally
+                {
+                    mCurrentArchiveStream?.Dispose();
+                }
                 return OperationResult.SimpleSuccess;
             }
             catch (Exception ex)
@@ -108,6 +117,10 @@ namespace Carbon.Core.Pipeline.Attributes
             {
                 needEndBatch = true;
                 builder.Step(BeginBatchOperation);
+                if (builder.AnyFailure)
+                {
+                    return builder.GetResult();
+                }
             }
 
             var existingEntry = mCurrentArchive.GetEntry(entryPath);
@@ -137,14 +150,19 @@ namespace Carbon.Core.Pipeline.Attributes
             var entryPath = "Attributes" + objPath.Value + ".txt";
             var needEndBatch = false;
 
+            // The out value stays default when the archive, or the entry, is missing or cannot be
+            // read.
+            obj = default(T);
             if (!IsBatchInProgress())
             {
                 needEndBatch = true;
                 builder.Step(BeginBatchOperation);
+                if (builder.AnyFailure)
+                {
+                    return builder.GetResult();
+                }
             }
 
-            // The out value stays default when the entry is missing or cannot be read.
-            obj = default(T);
             var entry = mCurrentArchive.GetEntry(entryPath);
             T newObj = default(T);
             if (entry != null)
@@ -182,6 +200,10 @@ namespace Carbon.Core.Pipeline.Attributes
             {
                 needEndBatch = true;
                 builder.Step(BeginBatchOperation);
+                if (builder.AnyFailure)
+                {
+                    return builder.GetResult();
+                }
             }
 
             var entry = mCurrentArchive.GetEntry(entryPath);

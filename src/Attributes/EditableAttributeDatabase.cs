@@ -86,9 +86,9 @@ namespace Carbon.Core.Pipeline.Attributes
             // until ExecuteDeferred, and Rollback can discard every staged write together.
             IFileOps fileOps = mConfig.Project.FileOps;
             // The source host path is resolved only when the object is listed in its parent's
-            // directory index; otherwise it stays empty, and the per-attribute file checks below
-            // look under an empty prefix.
-            AbsolutePath objHostPath = mDirectoryIndex[objPath.GetParent()].Contains(obj) ? GetObjectHostPath(obj) : AbsolutePath.Empty;
+            // directory index; otherwise, as when that directory is not indexed, it stays empty,
+            // and the per-attribute file checks below look under an empty prefix.
+            AbsolutePath objHostPath = mDirectoryIndex.TryGetValue(objPath.GetParent(), out var siblings) && siblings.Contains(obj) ? GetObjectHostPath(obj) : AbsolutePath.Empty;
             Type objType = obj.GetType();
             AttributePath objectDirectory = newObjectPath.GetParent();
             // The ID is derived from the root-relative host path of the destination directory plus
@@ -103,8 +103,10 @@ namespace Carbon.Core.Pipeline.Attributes
                 suid = Suid.Create(RootPath.Relativize(GetObjectHostPath(objectDirectory) + obj.Name + "." + objType.Name.ToLower()), true);
             }
 
+            string filePath = RootPath + Resolve(AbsolutePath.Parse(ResolvePath(newObjectPath, true), PathStyle.Unix), PathStyle.Windows);
+
             // Check files
-            if(File.Exists(newObjectPath.ToString() + ".yaml"))
+            if(File.Exists(filePath + ".yaml"))
             {
                 // The out value is cleared before failing, so callers never receive a half-built
                 // object.
@@ -115,12 +117,11 @@ namespace Carbon.Core.Pipeline.Attributes
             // The actual clone
             newObject = MakeObject(objType, suid);
             newObject.Name = obj.Name;
-            newObject.Overrides.Parent = newObjectPath.GetParent();
-            // Overrides are copied after Parent is set, so only non-null source overrides replace
-            // values; Name and ID are assigned explicitly around the copy.
+            // Only non-null source overrides are copied; Parent is set after the copy, so the clone
+            // sits in its new directory, and Name and ID are assigned explicitly around it.
             newObject.Overrides.CopyAllNonNull(obj.Overrides);
+            newObject.Overrides.Parent = newObjectPath.GetParent();
             newObject.ID = suid;
-            string filePath = RootPath + Resolve(AbsolutePath.Parse(ResolvePath(newObjectPath, true), PathStyle.Unix), PathStyle.Windows);
             
             // Record the operations
             var deferred = fileOps.Delayed();
@@ -134,26 +135,26 @@ namespace Carbon.Core.Pipeline.Attributes
                     object originalAttrib = obj.attrib[t];
                     if (mAttributeDatabase.GetComponentDataType(t) == ComponentDataType.Shared)
                         continue;
-                    if (!File.Exists(objHostPath + ResolvePath(t.Name.ToLower() + ".yaml", false)))
+                    if (!File.Exists(objHostPath + ResolvePath("." + t.Name.ToLower() + ".yaml", false)))
                         continue;
                     if (mAttributeDatabase.Serializer.Store == AttributeSerializer.StorageMode.AllTextAssets)
                     {
                         // In all-text storage the attribute file is copied verbatim. Otherwise it
                         // is rebuilt below as a binary attribute object.
-                        deferred.WriteFile(File.ReadAllText(objHostPath + ResolvePath(t.Name.ToLower() + ".yaml", false)), filePath + ResolvePath(t.Name.ToLower() + ".yaml", false));
+                        deferred.WriteFile(File.ReadAllText(objHostPath + ResolvePath("." + t.Name.ToLower() + ".yaml", false)), filePath + ResolvePath("." + t.Name.ToLower() + ".yaml", false));
                         continue;
                     }
                     AttributeSerializer.AttributeObject attribObj =
                         new AttributeSerializer.AttributeObject
                         {
-                            Guid = obj.ID, Type = t.Name,
+                            Guid = suid, Type = t.Name,
                             Formatting = AttributeSerializer.SerializationStyle.Binary,
                         };
                     // This assumes every non-shared attribute in the other storage modes is a
                     // BinaryAttribute. Any other type throws here, and the catch rolls back all
                     // staged writes.
                     attribObj.BinaryContent = ((BinaryAttribute)Convert.ChangeType(originalAttrib, t)).GetBytes();
-                    deferred.WriteFile(mAttributeDatabase.Serializer.SerializeAttributeObject(attribObj), filePath + ResolvePath(t.Name.ToLower() + ".yaml", false));
+                    deferred.WriteFile(mAttributeDatabase.Serializer.SerializeAttributeObject(attribObj), filePath + ResolvePath("." + t.Name.ToLower() + ".yaml", false));
                 }
                 
                 // The Add event is raised only after the staged writes have executed, so listeners
@@ -170,7 +171,7 @@ namespace Carbon.Core.Pipeline.Attributes
                     });
                 }
 
-                return new OperationResult(ActionId, true, "", obj, null);
+                return new OperationResult(ActionId, true, "", newObject, null);
             }
             catch (Exception e)
             {
@@ -306,6 +307,7 @@ namespace Carbon.Core.Pipeline.Attributes
 
             IFileOps hostOps = mConfig.Project.FileOps;
             IFileOps fileOps = hostOps.Delayed();
+            bool moved = false;
             try
             {
                 // The primary and binary files are always staged for moving; per-attribute files
@@ -323,18 +325,19 @@ namespace Carbon.Core.Pipeline.Attributes
                         filePath + ResolveObjectPath(newObjectPath, "." + t.Name.ToLower() + ".yaml", false));
                 }
                 
+                moved = true;
                 return new OperationResult(ActionId, true);
             }
             catch(Exception e)
             {
                 // Rollback runs first, and ExecuteDeferred in the finally block still runs
-                // afterwards. The Move event fires whether or not the move succeeded.
+                // afterwards. The Move event fires only when every move was staged.
                 fileOps.Rollback();
                 return new OperationResult(ActionId, false, e.Message, null, e);
             } finally
             {
                 fileOps.ExecuteDeferred(new OperationResult(ActionId, true));
-                if (ObjectChanged != null)
+                if (moved && ObjectChanged != null)
                 {
                     ObjectChanged(this, new ObjectChangedEventArgs()
                     {
@@ -991,10 +994,10 @@ namespace Carbon.Core.Pipeline.Attributes
                     values.AddRange(mDirectoryIndex[directoryIndexPath]);
                     foreach(AttributePath key in mDirectoryIndex.Keys)
                     {
-                        // StartsWith on the path selects every descendant directory. The returned
-                        // list is a new copy, while the non-recursive result is the live index
-                        // list.
-                        if(!key.Equals(directoryIndexPath) && key.StartsWith(directoryIndexPath))
+                        // A prefix ending in a separator selects every descendant directory and no
+                        // sibling such as "a/bc" of "a/b". The returned list is a new copy, while
+                        // the non-recursive result is the live index list.
+                        if(!key.Equals(directoryIndexPath) && key.ToString().StartsWith(directoryIndexPath.ToString() + "/"))
                             values.AddRange(mDirectoryIndex[key]);
                     }
                     return values;
@@ -1067,9 +1070,17 @@ namespace Carbon.Core.Pipeline.Attributes
                 if(mDirectoryIndex.ContainsKey(directory))
                 {
                     // Add throws if newDirectory is already indexed; the catch then rolls back.
-                    // Child directory keys keep their old prefixes.
                     mDirectoryIndex.Add(newDirectory, mDirectoryIndex[directory]);
                     mDirectoryIndex.Remove(directory);
+                }
+                // Child directory keys move with it, under the new prefix.
+                foreach(var k in mDirectoryIndex.Keys.ToList())
+                {
+                    if(k.ToString().StartsWith(directory.ToString() + "/"))
+                    {
+                        mDirectoryIndex.Add(newDirectory.Combine(k.ToString().Substring(directory.ToString().Length + 1)), mDirectoryIndex[k]);
+                        mDirectoryIndex.Remove(k);
+                    }
                 }
 
                 return new OperationResult(ActionId, true);
@@ -1103,9 +1114,9 @@ namespace Carbon.Core.Pipeline.Attributes
                     mDirectoryIndex.Remove(directory);
                 foreach(var k in mDirectoryIndex.Keys.ToList())
                 {
-                    // This is a plain string prefix match, so a sibling such as "a/bc" is also
-                    // dropped when "a/b" is removed.
-                    if(k.ToString().StartsWith(directory.ToString()))
+                    // Only keys below the directory match, so a sibling such as "a/bc" stays when
+                    // "a/b" is removed.
+                    if(k.ToString().StartsWith(directory.ToString() + "/"))
                         mDirectoryIndex.Remove(k);
                 }
                 return new OperationResult(ActionId, true);
